@@ -1,0 +1,10 @@
+namespace ElsaZo
+{
+    /// <summary>
+    /// A generator that emits its output when Generate is called.
+    /// </summary>
+    public interface IStructGenerator
+    {
+        void Generate();
+    }
+}
