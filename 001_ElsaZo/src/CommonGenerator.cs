@@ -75,6 +75,8 @@ namespace ElsaZo
         {
             return;
         }
+        // Cached before its fields are walked, so a type that refers back to itself is walked once.
+        _cachedTypes.Add(objName);
         // If objName is not a key of the schema, obj is null and the loop throws.
         var obj = _declaration.GetValue(objName) as JObject;
 
@@ -84,10 +86,6 @@ namespace ElsaZo
             var fieldType = field.Value.Value<string>();
             _ApplyField(parentName, field.Key, fieldType, iterationCount);
         }
-
-        // The name is cached only after its fields are walked, so a type that refers back to
-        // itself while being walked recurses without end.
-        _cachedTypes.Add(objName);
     }
 
     private void _ApplyGenerators()

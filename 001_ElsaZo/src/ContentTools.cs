@@ -158,7 +158,7 @@ namespace ElsaZo
         }
 
         /// <summary>
-        /// Schema names map to CLR types; link and variant become string, any other name is used as
+        /// Schema names map to CLR types; string, link and variant become string, any other name is used as
         /// a type name as written.
         /// </summary>
         public static CodeTypeReference GetTypeReference(string fieldType)
@@ -177,6 +177,9 @@ namespace ElsaZo
                     break;
                 case "bool":
                     typeReference = new CodeTypeReference(typeof(bool));
+                    break;
+                case "string":
+                    typeReference = new CodeTypeReference(typeof(string));
                     break;
                 case "link":
                     typeReference = new CodeTypeReference(typeof(string));

@@ -85,7 +85,7 @@ namespace ElsaZo
                 {
                     // Enum fields become nullable properties of the enum type so an unchanged enum
                     // is null.
-                    var primitiveField = new PrimitiveGenerator(parentName, fieldName,typeField, _containers, false, true);
+                    var primitiveField = new PrimitiveGenerator(parentName, fieldName, ContentTools.FieldNameToEnumName(typeField), _containers, false, true);
                     _generators.Add(primitiveField);
                 }
                 break;

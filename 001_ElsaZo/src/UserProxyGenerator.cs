@@ -292,8 +292,8 @@ namespace ElsaZo
                     }
                 case ContentTools.FieldType.Enumeration:
                     {
-                        AddChangedEvent(diffName, typeArgs);
-                        AddProperty(diffName, typeArgs);
+                        AddChangedEvent(diffName, ContentTools.FieldNameToEnumName(typeArgs));
+                        AddProperty(diffName, ContentTools.FieldNameToEnumName(typeArgs));
                         sb = WriteApplyNothing(diffName, true);
                         break;
                     }

@@ -30,7 +30,7 @@ namespace ElsaZo
             foreach (var global in globals)
             {
                 var fullTypeName = ContentTools.TypeToFullType(space, global, global);
-                var type = new CodeTypeReference("global::System.Collections.Generic.List<ElsaZo.Shared.DiffWrapper>", new CodeTypeReference[] { new CodeTypeReference(fullTypeName) });
+                var type = new CodeTypeReference(typeof(List<>).FullName, new CodeTypeReference("ElsaZo.Shared.DiffWrapper", new CodeTypeReference(fullTypeName)));
                 container.AddField(global, type, true, false);
             }
             return container.Declaration;

@@ -56,7 +56,7 @@ namespace ElsaZo
             // NOTE. primitive type check
             if (nullableType != null)
             {
-                return Convert.ChangeType(jToken.ToString(), nullableType);
+                return jToken.ToObject(objType);
             }
             // NOTE. JToken type
             else if (typeof(JArray) == objType)
