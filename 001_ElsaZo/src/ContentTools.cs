@@ -158,8 +158,8 @@ namespace ElsaZo
         }
 
         /// <summary>
-        /// Schema names map to CLR types; string, link and variant become string, any other name is used as
-        /// a type name as written.
+        /// Schema names map to CLR types; string, link and variant become string, any other name is
+        /// used as a type name as written.
         /// </summary>
         public static CodeTypeReference GetTypeReference(string fieldType)
         {
