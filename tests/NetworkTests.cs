@@ -63,11 +63,6 @@ public class NetworkTests : IDisposable
         server.Dispose();
     }
 
-    async Task<string> AccountToken()
-    {
-        return (await service.SendRequest<LoginResponse>(new LoginRequest("admin", "admin"), null)).response.token;
-    }
-
     [Fact]
     public void R4_R5_FacadeGuardsBeforeLoginAndContent()
     {
@@ -164,7 +159,7 @@ public class NetworkTests : IDisposable
     [Fact]
     public async Task R9_AccountLoginSchemaAndUserRemoval()
     {
-        var token = await AccountToken();
+        var token = (await service.SendRequest<LoginResponse>(new LoginRequest("admin", "admin"), null)).response.token;
         Assert.NotEmpty(token);
 
         var schema = await service.SendRequest<GetSchemaResponse>(new GetSchemaRequest(), token);
