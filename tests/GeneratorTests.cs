@@ -16,7 +16,7 @@ public class GeneratorTests : IDisposable
         ""root"": {""level"": ""int"", ""name"": ""string"", ""mood"": ""enum<mood>"", ""stats"": ""custom<Stats>""},
         ""mood"": [""calm"", ""happy""],
         ""Stats"": {""wins"": ""int""}},
-        ""branches"": {""fields"": {""level"": ""int"", ""mood"": ""enum<mood>""}}}";
+        ""branches"": {""fields"": {""level"": ""int"", ""mood"": ""enum<mood>"", ""bag"": ""map<string,int>"", ""log"": ""array<int>""}}}";
 
     readonly string path = Path.Combine(Path.GetTempPath(), "ElsaZo.Tests." + Guid.NewGuid().ToString("N"));
 
@@ -108,6 +108,13 @@ public class GeneratorTests : IDisposable
         Assert.Contains("public void Apply(UserDiff diff)", proxy);
         Assert.Contains("LevelChanged?.Invoke(diff.Level);", proxy);
         Assert.Contains("MoodChanged?.Invoke(diff.Mood);", proxy);
+        Assert.Contains("if (diff.Level != null && ", proxy);
+        Assert.Contains("diff.Bag.Apply((key, diffType, oldValue, newValue)", proxy);
+        Assert.Contains("case ElsaZo.DiffType.update:\nuser.Bag[key] = newValue;", proxy);
+        Assert.Contains("diff.Log.Apply((index, diffType, oldValue, newValue)", proxy);
+        Assert.Contains("case ElsaZo.DiffType.update:\nuser.Log[index] = newValue;", proxy);
+        Assert.Contains("public event Action<KeyValuePair<int, int>> LogElementChanged;", proxy);
+        Assert.Contains("LogElementChanged?.Invoke(new KeyValuePair<int,int>(index, newValue));", proxy);
         Assert.DoesNotContain("NameChanged", proxy);
         Assert.DoesNotContain("set", proxy);
     }

@@ -136,14 +136,14 @@ namespace ElsaZo
             var eventName = ContentTools.FieldNameToEventName(name, "Changed");
             // The property side uses "?.Value" only when addDot is set, so without it the property
             // must expose a Value member itself.
-            sb.Append($"if (this.{propertyName} {(addDot ? "?" : string.Empty)}.Value != diff.{ propertyName}.Value && diff.{propertyName}{(addDot ? ".Value" : string.Empty)} != null)\n{{\n" +
+            sb.Append($"if (diff.{propertyName} != null && this.{propertyName} {(addDot ? "?" : string.Empty)}.Value != diff.{ propertyName}.Value)\n{{\n" +
                 $"{eventName}?.Invoke(diff.{ContentTools.FieldNameToPropertyName(name)});\n}}\n");
             return sb;
         }
 
         /// <summary>
-        /// Emits a call to the diff's map Apply with a callback that mirrors each Add, Remove or
-        /// Set onto the wrapped dictionary, then raises ElementChanged per entry and Changed once
+        /// Emits a call to the diff's map Apply with a callback that mirrors each add, remove or
+        /// update onto the wrapped dictionary, then raises ElementChanged per entry and Changed once
         /// at the end.
         /// </summary>
         private ContentBuilder WriteApplyMapDiff(string mapName, string keyTypeName, string valueTypeName)
@@ -153,18 +153,18 @@ namespace ElsaZo
             var elementEventName = ContentTools.FieldNameToEventName(mapName, "ElementChanged");
             var changedEventName = ContentTools.FieldNameToEventName(mapName, "Changed");
             var diffType = typeof(DiffType).FullName;
-            sb.Append($"this.{ContentTools.FieldNameToPropertyName(mapName)}.Apply((" +
+            sb.Append($"diff.{ContentTools.FieldNameToPropertyName(mapName)}.Apply((" +
                 $"key, diffType, oldValue, newValue) =>" +
                 $"{{\nif (user.{propertyName} != null)\n{{" +
                 $"\nswitch (diffType)\n{{" +
-                $"\ncase {diffType}.Add:" +
+                $"\ncase {diffType}.add:" +
                 $"\nuser.{propertyName}.Add(key, newValue);" +
                 $"\nbreak;" +
-                $"\ncase {diffType}.Remove:" +
+                $"\ncase {diffType}.remove:" +
                 $"\nuser.{propertyName}.Remove(key);" +
                 $"\nbreak;" +
-                $"\ncase {diffType}.Set:" +
-                $"\nuser.{propertyName}[key] = oldValue;" +
+                $"\ncase {diffType}.update:" +
+                $"\nuser.{propertyName}[key] = newValue;" +
                 $"\nbreak;" +
                 $"\n}}" +
                 $"\n}}" +
@@ -186,18 +186,18 @@ namespace ElsaZo
             var elementEventName = ContentTools.FieldNameToEventName(listName, "ElementChanged");
             var changedEventName = ContentTools.FieldNameToEventName(listName, "Changed");
             var diffType = typeof(DiffType).FullName;
-            sb.Append($"this.{propertyName}.Apply((" +
+            sb.Append($"diff.{propertyName}.Apply((" +
                 $"index, diffType, oldValue, newValue) =>" +
                 $"{{\nif (user.{propertyName} != null)\n{{" +
                 $"\nswitch (diffType)\n{{" +
-                $"\ncase {diffType}.Add:" +
+                $"\ncase {diffType}.add:" +
                 $"\nuser.{propertyName}.Add(newValue);" +
                 $"\nbreak;" +
-                $"\ncase {diffType}.Remove:" +
+                $"\ncase {diffType}.remove:" +
                 $"\nuser.{propertyName}.RemoveAt(index);" +
                 $"\nbreak;" +
-                $"\ncase {diffType}.Set:" +
-                $"\nuser.{propertyName}[index] = oldValue;" +
+                $"\ncase {diffType}.update:" +
+                $"\nuser.{propertyName}[index] = newValue;" +
                 $"\nbreak;" +
                 $"\n}}" +
                 $"\n}}" +
@@ -321,9 +321,8 @@ namespace ElsaZo
                         var valueTypeName = ContentTools.GetTypeArgs(typeArgs);
                         var cwpr = ContentTools.GetTypeReference(valueTypeName);
                         var listTypeReference = new CodeTypeReference(typeof(IReadOnlyList<>).FullName, cwpr);
-                        // The key type is passed through as a list type name, while the generated
-                        // element event uses int indices.
-                        AddEvent(diffName, "List<ElsaZo.Shared.ListDiff>", valueTypeName);
+                        // The element event is keyed by the int index that Apply invokes it with.
+                        AddEvent(diffName, "int", valueTypeName);
                         AddProperty(diffName, listTypeReference);
                         sb = WriteApplyListDiff(diffName, valueTypeName);
                         break;

@@ -141,10 +141,13 @@ namespace ElsaZo
             var functionAdd = objType.GetMethod(ContentParser.Function.Add, new Type[] { childType });
 
             JArray jArray = jToken as JArray;
-            foreach (var jChild in jArray)
+            if (jArray != null)
             {
-                var childInstance = ParseJToken(childType, jChild);
-                functionAdd.Invoke(obj: instance, parameters: new object[] { childInstance });
+                foreach (var jChild in jArray)
+                {
+                    var childInstance = ParseJToken(childType, jChild);
+                    functionAdd.Invoke(obj: instance, parameters: new object[] { childInstance });
+                }
             }
             return instance;
         }
@@ -158,12 +161,15 @@ namespace ElsaZo
             var functionAdd = objType.GetMethod(ContentParser.Function.Add, new Type[] { keyType, valueType });
 
             JArray jArray = jToken as JArray;
-            foreach (var jChild in jArray)
+            if (jArray != null)
             {
-                var jObject = jChild as JObject;
-                var childKey = ParseJToken(keyType, jObject.GetValue(ContentParser.Keys.Key));
-                var childValue = ParseJToken(valueType, jObject.GetValue(ContentParser.Keys.Value));
-                functionAdd.Invoke(obj: instance, parameters: new object[] { childKey, childValue });
+                foreach (var jChild in jArray)
+                {
+                    var jObject = jChild as JObject;
+                    var childKey = ParseJToken(keyType, jObject.GetValue(ContentParser.Keys.Key));
+                    var childValue = ParseJToken(valueType, jObject.GetValue(ContentParser.Keys.Value));
+                    functionAdd.Invoke(obj: instance, parameters: new object[] { childKey, childValue });
+                }
             }
             return instance;
         }

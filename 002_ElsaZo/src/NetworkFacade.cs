@@ -134,6 +134,8 @@ namespace ElsaZo
 
 		void StartEvtSource()
 		{
+			// A reader left by an earlier login is released first, so its messages are not doubled.
+			this.Dispose();
 			var connectUri = new Uri(serverAddress + "/admin/event_stream");
 
 			eventSourceReader = new EventSourceReader(connectUri, this.gameToken, null);
