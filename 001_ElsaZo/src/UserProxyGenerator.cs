@@ -15,7 +15,7 @@ namespace ElsaZo
     public class UserProxyGenerator
     {
         private JObject declaration;
-        private ClassContainer user;
+        private ClassContainer proxy;
         private string selfName;
         private string userName;
         private string diffName;
@@ -26,7 +26,7 @@ namespace ElsaZo
 
         public UserProxyGenerator(JObject declaration, string selfName, string userName, string diffName, string storagePath, string storageSpace, string globalSpace)
         {
-            // Only the "branches" object of the declaration is kept; WriteDiffCalling reads its
+            // Only the "branches" object of the declaration is kept; WriteApplyBody reads its
             // "fields" entry, so a declaration without "branches" leaves this null.
             this.declaration = declaration.GetValue("branches") as JObject;
             this.selfName = selfName;
@@ -35,7 +35,7 @@ namespace ElsaZo
             this.storagePath = storagePath;
             this.storageSpace = storageSpace;
             this.globalSpace = globalSpace;
-            user = new ClassContainer(selfName);
+            proxy = new ClassContainer(selfName);
         }
 
         /// <summary>
@@ -47,15 +47,15 @@ namespace ElsaZo
             AddConstructor();
             AddField();
 
-            // WriteDiffCalling also adds the properties and events for each field, so it must run
+            // WriteApplyBody also adds the properties and events for each field, so it must run
             // before the file is written.
-            var methodContent = WriteDiffCalling();
-            AddCallingMethod(methodContent);
+            var methodContent = WriteApplyBody();
+            AddApplyMethod(methodContent);
 
             GenerateFile(storagePath, storageSpace);
         }
 
-        private void AddCallingMethod(string methodContent)
+        private void AddApplyMethod(string methodContent)
         {
             var method = new CodeMemberMethod();
             var parameter = new CodeParameterDeclarationExpression(diffName, "diff");
@@ -64,7 +64,7 @@ namespace ElsaZo
             method.Parameters.Add(parameter);
             method.Statements.Add(new CodeSnippetStatement(methodContent));
             method.ReturnType = new CodeTypeReference(typeof(void));
-            user.Declaration.Members.Add(method);
+            proxy.Declaration.Members.Add(method);
         }
 
         private void AddConstructor()
@@ -74,7 +74,7 @@ namespace ElsaZo
             constructor.Parameters.Add(new CodeParameterDeclarationExpression(userName, "user"));
             var assignTarget = new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), "user");
             constructor.Statements.Add(new CodeAssignStatement(assignTarget, new CodeArgumentReferenceExpression("user")));
-            user.Declaration.Members.Add(constructor);
+            proxy.Declaration.Members.Add(constructor);
         }
 
         private void AddField()
@@ -83,40 +83,40 @@ namespace ElsaZo
             field.Attributes = MemberAttributes.Private;
             field.Name = "user";
             field.Type = new CodeTypeReference(userName);
-            user.Declaration.Members.Add(field);
+            proxy.Declaration.Members.Add(field);
         }
 
-        private void AddEvent(string eventName, CodeTypeReference constraint)
+        private void AddEvent(string fieldName, CodeTypeReference argumentType)
         {
             var userEvent = new CodeMemberEvent();
             userEvent.Attributes = MemberAttributes.Public | MemberAttributes.Final;
-            userEvent.Name = ContentTools.FieldNameToEventName(eventName, "Changed");
-            userEvent.Type = new CodeTypeReference(typeof(Action<>).FullName, constraint);
-            user.Declaration.Members.Add(userEvent);
+            userEvent.Name = ContentTools.FieldNameToEventName(fieldName, "Changed");
+            userEvent.Type = new CodeTypeReference(typeof(Action<>).FullName, argumentType);
+            proxy.Declaration.Members.Add(userEvent);
         }
 
-        private void AddEvent(string eventName, string constraintShort)
+        private void AddEvent(string fieldName, string postfix)
         {
             var userEvent = new CodeMemberEvent();
             userEvent.Attributes = MemberAttributes.Public | MemberAttributes.Final;
-            userEvent.Name = ContentTools.FieldNameToEventName(eventName, constraintShort);
+            userEvent.Name = ContentTools.FieldNameToEventName(fieldName, postfix);
             userEvent.Type = new CodeTypeReference(typeof(Action).FullName);
-            user.Declaration.Members.Add(userEvent);
+            proxy.Declaration.Members.Add(userEvent);
         }
 
-        private void AddEvent(string filedName, string keyTypeName, string valueTypeName)
+        private void AddEvent(string fieldName, string keyTypeName, string valueTypeName)
         {
-            AddEvent(filedName, "Changed");
-            AddEvent(filedName, keyTypeName, valueTypeName, "ElementChanged");
+            AddEvent(fieldName, "Changed");
+            AddEvent(fieldName, keyTypeName, valueTypeName, "ElementChanged");
         }
 
-        private void AddEvent(string filedName, string keyTypeName, string valueTypeName, string eventNameConstraint)
+        private void AddEvent(string fieldName, string keyTypeName, string valueTypeName, string postfix)
         {
             var userEvent = new CodeMemberEvent();
             userEvent.Attributes = MemberAttributes.Public | MemberAttributes.Final;
-            userEvent.Name = ContentTools.FieldNameToEventName(filedName, eventNameConstraint);
+            userEvent.Name = ContentTools.FieldNameToEventName(fieldName, postfix);
             userEvent.Type = new CodeTypeReference(typeof(Action<>).Name, new CodeTypeReference(typeof(KeyValuePair<,>).Name, ContentTools.GetTypeReference(keyTypeName), ContentTools.GetTypeReference(valueTypeName)));
-            user.Declaration.Members.Add(userEvent);
+            proxy.Declaration.Members.Add(userEvent);
         }
 
         private void AddChangedEvent(string fieldName, string typeName)
@@ -129,7 +129,7 @@ namespace ElsaZo
         /// from the current one and is not null; addDot switches to nullable access through
         /// ".Value".
         /// </summary>
-        private ContentBuilder WriteApplyNothing(string name, bool addDot)
+        private ContentBuilder WriteApplyValueDiff(string name, bool addDot)
         {
             var sb = new ContentBuilder();
             var propertyName = ContentTools.FieldNameToPropertyName(name);
@@ -212,7 +212,7 @@ namespace ElsaZo
         /// Walks every schema field in declaration order; each one adds its members and returns its
         /// part of the Apply body.
         /// </summary>
-        private string WriteDiffCalling()
+        private string WriteApplyBody()
         {
             var expressions = new List<ContentBuilder>();
             var fields = declaration.GetValue("fields") as JObject;
@@ -241,31 +241,31 @@ namespace ElsaZo
         private void AddProperty(string fieldName, CodeTypeReference valueTypeReference)
         {
             var propertyName = ContentTools.FieldNameToPropertyName(fieldName);
-            AddField(propertyName, valueTypeReference);
+            AddUserProperty(propertyName, valueTypeReference);
         }
 
         /// <summary>
         /// Adds a get-only property that returns the same-named member of the wrapped user, so the
         /// property name must match a member on userName.
         /// </summary>
-        private void AddField(string filedName, CodeTypeReference valueTypeReference)
+        private void AddUserProperty(string propertyName, CodeTypeReference valueTypeReference)
         {
             var property = new CodeMemberProperty();
             property.Attributes = MemberAttributes.Public | MemberAttributes.Final;
-            property.Name = filedName;
+            property.Name = propertyName;
             property.HasGet = true;
             property.Type = valueTypeReference;
             // The return expression is built as an argument reference only to print "user.Name"
             // verbatim.
-            property.GetStatements.Add(new CodeMethodReturnStatement(new CodeArgumentReferenceExpression($"user.{filedName}")as CodeExpression));
-            user.Declaration.Members.Add(property);
+            property.GetStatements.Add(new CodeMethodReturnStatement(new CodeArgumentReferenceExpression($"user.{propertyName}")));
+            proxy.Declaration.Members.Add(property);
         }
 
         /// <summary>
         /// Maps one schema field to its event, property and Apply snippet; a type not matched here
         /// returns null, which StringBuilder.Append adds as nothing.
         /// </summary>
-        private ContentBuilder WriteSingleExpression(string diffName, string schemaType)
+        private ContentBuilder WriteSingleExpression(string fieldName, string schemaType)
         {
             ContentBuilder sb = null;
 
@@ -276,32 +276,32 @@ namespace ElsaZo
             {
                 case ContentTools.FieldType.Primitive:
                     {
-                        AddChangedEvent(diffName, typeArgs);
-                        AddProperty(diffName, typeArgs);
+                        AddChangedEvent(fieldName, typeArgs);
+                        AddProperty(fieldName, typeArgs);
                         var addDot = ContentTools.IsValueType(typeArgs);
-                        sb = WriteApplyNothing(diffName, addDot);
+                        sb = WriteApplyValueDiff(fieldName, addDot);
                         break;
                     }
                 // Links are exposed as an int id, whatever they point to.
                 case ContentTools.FieldType.Link:
                     {
-                        AddChangedEvent(diffName, "int");
-                        AddProperty(diffName, "int");
-                        sb = WriteApplyNothing(diffName, false);
+                        AddChangedEvent(fieldName, "int");
+                        AddProperty(fieldName, "int");
+                        sb = WriteApplyValueDiff(fieldName, false);
                         break;
                     }
                 case ContentTools.FieldType.Enumeration:
                     {
-                        AddChangedEvent(diffName, ContentTools.FieldNameToEnumName(typeArgs));
-                        AddProperty(diffName, ContentTools.FieldNameToEnumName(typeArgs));
-                        sb = WriteApplyNothing(diffName, true);
+                        AddChangedEvent(fieldName, ContentTools.FieldNameToEnumName(typeArgs));
+                        AddProperty(fieldName, ContentTools.FieldNameToEnumName(typeArgs));
+                        sb = WriteApplyValueDiff(fieldName, true);
                         break;
                     }
                 case ContentTools.FieldType.Custom:
                     {
-                        AddChangedEvent(diffName, typeArgs);
-                        AddProperty(diffName, typeArgs);
-                        sb = WriteApplyNothing(diffName, false);
+                        AddChangedEvent(fieldName, typeArgs);
+                        AddProperty(fieldName, typeArgs);
+                        sb = WriteApplyValueDiff(fieldName, false);
                         break;
                     }
                 case ContentTools.FieldType.Shared:
@@ -309,9 +309,9 @@ namespace ElsaZo
                         // Shared types are resolved inside globalSpace, not the proxy's own
                         // namespace.
                         var sharedTypeName = ContentTools.TypeToFullType(globalSpace, typeArgs, typeArgs);
-                        AddChangedEvent(diffName, sharedTypeName);
-                        AddProperty(diffName, sharedTypeName);
-                        sb = WriteApplyNothing(diffName, false);
+                        AddChangedEvent(fieldName, sharedTypeName);
+                        AddProperty(fieldName, sharedTypeName);
+                        sb = WriteApplyValueDiff(fieldName, false);
                         break;
                     }
                 case ContentTools.FieldType.Array:
@@ -319,12 +319,12 @@ namespace ElsaZo
                         // The element type comes from unwrapping typeArgs a second time, so the
                         // schema nests the element type inside the array argument.
                         var valueTypeName = ContentTools.GetTypeArgs(typeArgs);
-                        var cwpr = ContentTools.GetTypeReference(valueTypeName);
-                        var listTypeReference = new CodeTypeReference(typeof(IReadOnlyList<>).FullName, cwpr);
+                        var valueTypeReference = ContentTools.GetTypeReference(valueTypeName);
+                        var listTypeReference = new CodeTypeReference(typeof(IReadOnlyList<>).FullName, valueTypeReference);
                         // The element event is keyed by the int index that Apply invokes it with.
-                        AddEvent(diffName, "int", valueTypeName);
-                        AddProperty(diffName, listTypeReference);
-                        sb = WriteApplyListDiff(diffName, valueTypeName);
+                        AddEvent(fieldName, "int", valueTypeName);
+                        AddProperty(fieldName, listTypeReference);
+                        sb = WriteApplyListDiff(fieldName, valueTypeName);
                         break;
                     }
                 case ContentTools.FieldType.Map:
@@ -337,17 +337,17 @@ namespace ElsaZo
                         var keyTypeName = ContentTools.GetTypeArgs(keyValueTypeArgs);
                         var valueTypeName = ContentTools.GetTypeArgs(valueValueTypeArgs);
                         var dicTypeReference = new CodeTypeReference(typeof(IReadOnlyDictionary<,>).FullName, ContentTools.GetTypeReference(keyTypeName), ContentTools.GetTypeReference(valueTypeName));
-                        AddEvent(diffName, keyTypeName, valueTypeName);
-                        AddProperty(diffName, dicTypeReference);
-                        sb = WriteApplyMapDiff(diffName, keyTypeName, valueTypeName);
+                        AddEvent(fieldName, keyTypeName, valueTypeName);
+                        AddProperty(fieldName, dicTypeReference);
+                        sb = WriteApplyMapDiff(fieldName, keyTypeName, valueTypeName);
                         break;
                     }
                 case ContentTools.FieldType.Branch:
                     {
-                        var branchName = ContentTools.FieldNameToBranchWrapperName(diffName);
-                        AddChangedEvent(diffName, branchName);
-                        AddProperty(diffName, branchName);
-                        sb = WriteApplyNothing(diffName, false);
+                        var branchName = ContentTools.FieldNameToBranchWrapperName(fieldName);
+                        AddChangedEvent(fieldName, branchName);
+                        AddProperty(fieldName, branchName);
+                        sb = WriteApplyValueDiff(fieldName, false);
                         break;
                     }
             }
@@ -362,7 +362,7 @@ namespace ElsaZo
         {
             var fileName = selfName + ".cs";
             var fullPath = Path.Combine(path, fileName);
-            var typeDeclaration = user.Declaration;
+            var typeDeclaration = proxy.Declaration;
             ContentTools.GenerateFiles(fullPath, space, typeDeclaration);
         }
     }
