@@ -27,10 +27,10 @@ namespace ElsaZo
     private readonly List<IStructGenerator> _generators = new List<IStructGenerator>();
     private readonly ContainerGroup _containers = new ContainerGroup();
 
-    public CommonGenerator(JObject heap, string storageName, string storagePath, string storageSpace, string globalSpace
+    public CommonGenerator(JObject declaration, string storageName, string storagePath, string storageSpace, string globalSpace
         , bool isShared, bool firstLevelSetter)
     {
-        _declaration = heap;
+        _declaration = declaration;
         _storageName = storageName;
         _storagePath = storagePath;
         _storageSpace = storageSpace;
@@ -64,10 +64,10 @@ namespace ElsaZo
 
 
     /// <summary>
-    /// iterationCount is the nesting depth; 0 means a field of the root object, which is the only
+    /// depth is the nesting depth; 0 means a field of the root object, which is the only
     /// level that can get a setter.
     /// </summary>
-    private void _ApplyFields(string parentName, string objName, int iterationCount)
+    private void _ApplyFields(string parentName, string objName, int depth)
     {
         // A type already expanded is skipped, so its fields are not added twice to the same
         // container.
@@ -84,7 +84,7 @@ namespace ElsaZo
         {
             // Each field value must be a JSON string such as "int" or "custom<Item>".
             var fieldType = field.Value.Value<string>();
-            _ApplyField(parentName, field.Key, fieldType, iterationCount);
+            _ApplyField(parentName, field.Key, fieldType, depth);
         }
     }
 
@@ -100,27 +100,26 @@ namespace ElsaZo
     /// Queues one generator per field; nested custom, array, map and branch value types are walked
     /// here so their classes exist before any generator runs.
     /// </summary>
-    private void _ApplyField(string parentName,string fieldName, string fieldType, int iterationCount)
+    private void _ApplyField(string parentName,string fieldName, string fieldType, int depth)
     {
-        var schemaPair = ContentTools.GetSchemaType(fieldType);
+        var schemaType = ContentTools.GetSchemaType(fieldType);
         string typeField = ContentTools.GetTypeArgs(fieldType);
         // Setters are emitted only for first-level fields and only when the caller asked for them
         // (the user schema, not storages).
-        var isFirstLevel = _firstLevelSetter && iterationCount == 0;
+        var hasSet = _firstLevelSetter && depth == 0;
 
-        var fType = schemaPair;
-        switch (fType)
+        switch (schemaType)
         {
             case ContentTools.FieldType.Primitive:
                 {
-                    var primitiveField = new PrimitiveGenerator(parentName, fieldName, typeField, _containers, isFirstLevel);
+                    var primitiveField = new PrimitiveGenerator(parentName, fieldName, typeField, _containers, hasSet);
                     _generators.Add(primitiveField);
                 }
                 break;
             case ContentTools.FieldType.Link:
             {
                 // A link field is emitted as a string property named after the field.
-                var primitiveField = new PrimitiveGenerator(parentName, fieldName, "link", _containers, isFirstLevel);
+                var primitiveField = new PrimitiveGenerator(parentName, fieldName, "link", _containers, hasSet);
                 _generators.Add(primitiveField);
             }
             break;
@@ -131,7 +130,7 @@ namespace ElsaZo
                     // The enum type is created only the first time its name is seen; later fields
                     // reuse it and add just a field of that type.
                     var enumTypeCreatable = !_cachedTypes.Contains(typeField);
-                    var enumField = new EnumGenerator(parentName, fieldName, typeField, variants, _containers, enumTypeCreatable, isFirstLevel);
+                    var enumField = new EnumGenerator(parentName, fieldName, typeField, variants, _containers, enumTypeCreatable, hasSet);
                     _generators.Add(enumField);
                     _cachedTypes.Add(typeField);
                 }
@@ -141,16 +140,16 @@ namespace ElsaZo
                     // The type is fully qualified into the shared storage's namespace, e.g.
                     // globalSpace "Game" and "shared<Items>" give "Game.ItemsStorage.Items".
                     var sharedField = new CustomGenerator(parentName, fieldName,
-                        ContentTools.TypeToFullType(_globalSpace, typeField, typeField), _containers, isFirstLevel);
+                        ContentTools.TypeToFullType(_globalSpace, typeField, typeField), _containers, hasSet);
                     _generators.Add(sharedField);
                 }
                 break;
             case ContentTools.FieldType.Custom:
                 {
-                    var customField = new CustomGenerator(parentName, fieldName, typeField, _containers, isFirstLevel);
+                    var customField = new CustomGenerator(parentName, fieldName, typeField, _containers, hasSet);
                     _generators.Add(customField);
                     // Walk the custom type's own fields into a container named after the type.
-                    _ApplyFields(typeField, typeField, iterationCount+1);
+                    _ApplyFields(typeField, typeField, depth+1);
                     _cachedTypes.Add(typeField);
                 }
                 break;
@@ -166,7 +165,7 @@ namespace ElsaZo
                     switch (valueSchemaType)
                     {
                         case ContentTools.FieldType.Custom:
-                            _ApplyFields(valueFieldType, valueFieldType, iterationCount+1);
+                            _ApplyFields(valueFieldType, valueFieldType, depth+1);
                             break;
                         case ContentTools.FieldType.Primitive:
                             break;
@@ -220,7 +219,7 @@ namespace ElsaZo
                     switch (valueSchemaType)
                     {
                         case ContentTools.FieldType.Custom:
-                            _ApplyFields(valueFieldType, valueFieldType, iterationCount+1);
+                            _ApplyFields(valueFieldType, valueFieldType, depth+1);
                             break;
                         case ContentTools.FieldType.Primitive:
                             break;
@@ -242,14 +241,14 @@ namespace ElsaZo
                     // Each branch variant's type is walked so every possible variant class is
                     // generated.
                     var types = _FillBranchTypes(typeField);
-                    var branchField = new BranchGenerator(parentName, fieldName, types, _containers, isFirstLevel);
+                    var branchField = new BranchGenerator(parentName, fieldName, types, _containers, hasSet);
                     _generators.Add(branchField);
                     foreach (var branchType in types)
                     {
                         // Values are already unwrapped by _FillBranchTypes; GetTypeArgs returns a
                         // bare name unchanged.
                         var custom = ContentTools.GetTypeArgs(branchType.Value);
-                        _ApplyFields(custom, custom, iterationCount+1);
+                        _ApplyFields(custom, custom, depth+1);
                     } 
 
                 }
@@ -284,8 +283,7 @@ namespace ElsaZo
         var keyNode = _declaration.GetValue(key) as JArray;
         foreach (var node in keyNode)
         {
-            var bind = node.Value<string>();
-            result.Add(bind);
+            result.Add(node.Value<string>());
         }
 
         return result;

@@ -61,11 +61,10 @@ namespace ElsaZo
 
     private void _ApplyField(string parentName, string fieldName, string fieldType)
     {
-        var schemaPair = ContentTools.GetSchemaType(fieldType);
+        var schemaType = ContentTools.GetSchemaType(fieldType);
         string typeField = ContentTools.GetTypeArgs(fieldType);
 
-        var fType = schemaPair;
-        switch (fType)
+        switch (schemaType)
         {
             case ContentTools.FieldType.Primitive:
                 {
