@@ -36,7 +36,7 @@ namespace ElsaZo
     {
         // Deletes the whole output folder recursively first, so stale files from removed types do
         // not survive.
-        _ValidateOutputFolder(_absolutePath);
+        _DeleteOutputFolder(_absolutePath);
         _TryGenerateStorage();
         _TryGenerateUser(_templateUser, _absolutePath, _space);
     }
@@ -44,13 +44,13 @@ namespace ElsaZo
     private void _TryGenerateStorage()
     {
         // Storages run before the wrapper because the wrapper needs the list they return.
-        var shared = _TryGenerateStorages(_templates, _absolutePath, _space);
-        _TryGenerateWrapper(shared);
+        var nonShared = _TryGenerateStorages(_templates, _absolutePath, _space);
+        _TryGenerateWrapper(nonShared);
     }
 
-    private void _TryGenerateWrapper(List<string> shared)
+    private void _TryGenerateWrapper(List<string> nonShared)
     {
-        var wrapper = new WrapperGenerator(shared);
+        var wrapper = new WrapperGenerator(nonShared);
         wrapper.Generate(_absolutePath, _space, _className);
     }
 
@@ -77,7 +77,7 @@ namespace ElsaZo
         userProxyGenerator.Generate();
     }
 
-    private void _ValidateOutputFolder(string folder)
+    private void _DeleteOutputFolder(string folder)
     {
         if (Directory.Exists(folder))
         {
@@ -91,13 +91,13 @@ namespace ElsaZo
     /// </summary>
     private List<string> _TryGenerateStorages(IEnumerable<JObject> templates, string path, string space)
     {
-        var shared = new List<string>();
+        var nonShared = new List<string>();
 
         foreach (var template in templates)
         {
             // A template without a name key gets an empty storage name, giving a folder equal to
             // path plus "/" and namespace "space.Storage".
-            var storageName = template.GetValue(StorageGenerator.NameKey)?.Value<string>() ?? string.Empty; ;
+            var storageName = template.GetValue(StorageGenerator.NameKey)?.Value<string>() ?? string.Empty;
             var package = ContentTools.StorageNameToNameSpace(space, storageName);
             var storagePath = ContentTools.StorageNameToPath(path, storageName);
 
@@ -111,11 +111,11 @@ namespace ElsaZo
 
             if (!generator.IsShared)
             {
-                shared.Add(storageName);
+                nonShared.Add(storageName);
             }
         }
 
-        return shared;
+        return nonShared;
     }
 
     }

@@ -75,9 +75,9 @@ namespace ElsaZo
             return "Data";
         }
 
-        public static string VariantTypeNameToVarianGetMethod(string varianType)
+        public static string VariantTypeNameToVariantGetMethod(string variantType)
         {
-            return $"Get{varianType}";
+            return $"Get{variantType}";
         }
 
         public static string FieldNameToBranchWrapperName(string fieldName)
@@ -152,9 +152,9 @@ namespace ElsaZo
                 return fieldType;
             }
 
-            var typeType = firstIndex + 1;
-            var generatedType = lastIndex - typeType;
-            return fieldType.Substring(typeType, generatedType);
+            var start = firstIndex + 1;
+            var length = lastIndex - start;
+            return fieldType.Substring(start, length);
         }
 
         /// <summary>

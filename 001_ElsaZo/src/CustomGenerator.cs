@@ -24,14 +24,14 @@ namespace ElsaZo
 
     public void Generate()
     {
-        var staticCollection = _containers.GetContainer(_rootName);
+        var container = _containers.GetContainer(_rootName);
 
         var fieldTypeReference = new CodeTypeReference(_fieldType);
         var propName = ContentTools.FieldNameToPropertyName(_fieldName);
         // Every field is added with the same two true flags; the property wraps it and gets a
         // setter only when _hasSet is true.
-        staticCollection.AddField(_fieldName, fieldTypeReference, true, true);
-        staticCollection.AddProperty(_fieldName, propName, fieldTypeReference,_hasSet);
+        container.AddField(_fieldName, fieldTypeReference, true, true);
+        container.AddProperty(_fieldName, propName, fieldTypeReference,_hasSet);
     }
     }
 }

@@ -29,7 +29,7 @@ namespace ElsaZo
 
     public void Generate()
     {
-        var staticCollection = _containers.GetContainer(_rootName);
+        var container = _containers.GetContainer(_rootName);
         // The enum is named from the type argument, not the field: "enum<color>" gives enum
         // "Color".
         var enumName = ContentTools.FieldNameToEnumName(_fieldType);
@@ -40,7 +40,7 @@ namespace ElsaZo
         {
             _generateEnum(enumName);
         }
-        _generateField(staticCollection, enumName, newFName);
+        _generateField(container, enumName, newFName);
     }
 
     private void _generateEnum(string enumName)

@@ -18,14 +18,14 @@ namespace ElsaZo
 
         public void Generate()
         {
-            var staticCollection = _containers.GetContainer(_rootName);
+            var container = _containers.GetContainer(_rootName);
 
             var fieldTypeReference = new CodeTypeReference(typeof(string));
             var fName = "id";
             var propName = "Id";
 
-            staticCollection.AddField(fName, fieldTypeReference, true, true);
-            staticCollection.AddProperty(fName, propName, fieldTypeReference, false);
+            container.AddField(fName, fieldTypeReference, true, true);
+            container.AddProperty(fName, propName, fieldTypeReference, false);
         }
     }
 }

@@ -72,7 +72,7 @@ namespace ElsaZo
         foreach (var vari in _variants)
         {
             string dataType = vari.Value;
-            var variantTypeFuncName = ContentTools.VariantTypeNameToVarianGetMethod(dataType);
+            var variantTypeFuncName = ContentTools.VariantTypeNameToVariantGetMethod(dataType);
 
             var methodBuilder = new ContentBuilder()
                 .SetIndent(3)
@@ -106,17 +106,17 @@ namespace ElsaZo
     /// </summary>
     private void AppendSetBranchFunction(ClassContainer branchContainer, string enumType, string enumTypeField)
     {
-        ContentBuilder bb = new ContentBuilder();
-        bb.SetIndent(3)
+        ContentBuilder builder = new ContentBuilder();
+        builder.SetIndent(3)
             .AppendLine(ResourceStringLookup.GetString(1854050502) + enumTypeField + ResourceStringLookup.GetString(1854050551))
             .AppendLine(ResourceStringLookup.GetString(1854050543))
             .SetIndent(4);
         foreach (var vari in _variants)
         {
-            bb.AppendLine(ResourceStringLookup.GetString(1854050535) + enumType + ResourceStringLookup.GetString(1854050323) + vari.Key + ResourceStringLookup.GetString(1854050315) + vari.Value + ResourceStringLookup.GetString(1854050364));
+            builder.AppendLine(ResourceStringLookup.GetString(1854050535) + enumType + ResourceStringLookup.GetString(1854050323) + vari.Key + ResourceStringLookup.GetString(1854050315) + vari.Value + ResourceStringLookup.GetString(1854050364));
         }
-        bb.SetIndent(3).AppendLine(ResourceStringLookup.GetString(1854050347)).AppendLine(string.Empty).Append(ResourceStringLookup.GetString(1854050339) + enumTypeField + ResourceStringLookup.GetString(1854050411));
-        branchContainer.AddMethod(ResourceStringLookup.GetString(1854050407), bb.ToString(), typeof(Type).FullName);
+        builder.SetIndent(3).AppendLine(ResourceStringLookup.GetString(1854050347)).AppendLine(string.Empty).Append(ResourceStringLookup.GetString(1854050339) + enumTypeField + ResourceStringLookup.GetString(1854050411));
+        branchContainer.AddMethod(ResourceStringLookup.GetString(1854050407), builder.ToString(), typeof(Type).FullName);
     }
 
     /// <summary>
@@ -180,7 +180,7 @@ namespace ElsaZo
     /// </summary>
     public void AddField(string fieldName, CodeTypeReference fieldTypeReference, bool serializable = true, bool isPrivate = true)
     {
-        var textMolecula = new CodeMemberField()
+        var field = new CodeMemberField()
         {
             Attributes = (isPrivate ? MemberAttributes.Private : MemberAttributes.Public) | MemberAttributes.Final,
             Type = fieldTypeReference,
@@ -188,9 +188,9 @@ namespace ElsaZo
         };
         if (serializable)
         {
-          textMolecula.CustomAttributes.Add(new CodeAttributeDeclaration(new CodeTypeReference(typeof(System.Runtime.Serialization.DataMemberAttribute))));
+          field.CustomAttributes.Add(new CodeAttributeDeclaration(new CodeTypeReference(typeof(System.Runtime.Serialization.DataMemberAttribute))));
         }
-        Declaration.Members.Add(textMolecula);
+        Declaration.Members.Add(field);
     }
 
     /// <summary>

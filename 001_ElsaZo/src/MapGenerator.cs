@@ -26,14 +26,14 @@ namespace ElsaZo
 
     public void Generate()
     {
-        var staticCollection = _containers.GetContainer(_rootName);
+        var container = _containers.GetContainer(_rootName);
 
         var fieldTypeReference = new CodeTypeReference(typeof(Dictionary<,>).FullName,
             ContentTools.GetTypeReference(_keyType), ContentTools.GetTypeReference(_valueType));
         var propName = ContentTools.FieldNameToPropertyName(_fieldName);
-        staticCollection.AddField(_fieldName, fieldTypeReference, true, true);
+        container.AddField(_fieldName, fieldTypeReference, true, true);
         // The map property never gets a setter, even at first level.
-        staticCollection.AddProperty(_fieldName, propName, fieldTypeReference,false);
+        container.AddProperty(_fieldName, propName, fieldTypeReference,false);
     }
     }
 }

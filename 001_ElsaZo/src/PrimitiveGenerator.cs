@@ -28,13 +28,13 @@ namespace ElsaZo
 
     public void Generate()
     {
-        var staticCollection = _containers.GetContainer(_rootName);
+        var container = _containers.GetContainer(_rootName);
 
         var fieldTypeReference = ContentTools.GetTypeReference(_fieldType);
         var propName = ContentTools.FieldNameToPropertyName(_fieldName);
         fieldTypeReference = _nullable ? ContentTools.WrapAsNullable(fieldTypeReference) : fieldTypeReference;
-        staticCollection.AddField(_fieldName, fieldTypeReference, true, true);
-        staticCollection.AddProperty(_fieldName, propName, fieldTypeReference, _hasSet);
+        container.AddField(_fieldName, fieldTypeReference, true, true);
+        container.AddProperty(_fieldName, propName, fieldTypeReference, _hasSet);
 
     }
     }

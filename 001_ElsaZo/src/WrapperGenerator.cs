@@ -5,7 +5,7 @@ using System.IO;
 namespace ElsaZo
 {
     /// <summary>
-    /// Builds a class holding one list of diff wrappers per shared storage type.
+    /// Builds a class holding one list of diff wrappers per non-shared storage type.
     /// </summary>
     public class WrapperGenerator
     {
@@ -16,8 +16,8 @@ namespace ElsaZo
         }
         public void Generate(string path, string space, string className)
         {
-            var userName = className + ".cs";
-            var fullPath = Path.Combine(path, userName);
+            var fileName = className + ".cs";
+            var fullPath = Path.Combine(path, fileName);
             var wrapper = GenerateStruct(className, space);
             ContentTools.GenerateFiles(fullPath, space, wrapper);
         }
