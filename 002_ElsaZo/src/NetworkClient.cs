@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ElsaZo;
 using UnityEngine.Networking;
 
 namespace ElsaZo
@@ -33,7 +32,7 @@ namespace ElsaZo
 			{
 				// Headers must be set before the request is sent; headers cannot be null here or
 				// the loop throws.
-				foreach (System.Collections.Generic.KeyValuePair<string, string> keyValuePair in headers)
+				foreach (var keyValuePair in headers)
 				{
 					www.SetRequestHeader(keyValuePair.Key, keyValuePair.Value);
 				}
@@ -45,14 +44,12 @@ namespace ElsaZo
 				// a server error message is not lost.
 				if (www.result != UnityWebRequest.Result.Success)
 				{
-					string item = NetworkTools.AggregateError(new string[] { www.error, www.downloadHandler.text });
-					return (Error: item, Data: default(T));
+					return (Error: NetworkTools.AggregateError(new string[] { www.error, www.downloadHandler.text }), Data: default(T));
 				}
 				Newtonsoft.Json.Linq.JToken jToken = Newtonsoft.Json.Linq.JToken.Parse(www.downloadHandler.text);
 				// Parsing goes through ContentParser rather than a plain deserializer so nested
 				// lists, dictionaries and IDataFactory types map the same way as content.
-				T item2 = this.contentParser.Parse<T>(jToken);
-				return (Error: null, Data: item2);
+				return (Error: null, Data: this.contentParser.Parse<T>(jToken));
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ElsaZo;
 using EvtSource;
 
 namespace ElsaZo
@@ -65,15 +64,15 @@ namespace ElsaZo
 			var response = await this.networkService.SendRequest<NetworkProtocol.GameLoginResponse<User>>(request, null);
 			// Token, proxy and event stream are only set on success; a failed login leaves the
 			// previous state untouched.
-			if (response.Item1)
+			if (response.isSucess)
 			{
-				this.gameToken = response.Item3.token;
-				this.userProxy = this.proxyFactory(response.Item3.user);
+				this.gameToken = response.response.token;
+				this.userProxy = this.proxyFactory(response.response.user);
 				// The stream is opened after the token is stored because the reader authenticates
 				// with it.
 				this.StartEvtSource();
 			}
-			return (response.Item1, response.Item2);
+			return (response.isSucess, response.error);
 		}
 
 		public async Task<(bool Result, string Error)> LoadContent()
@@ -82,12 +81,12 @@ namespace ElsaZo
 			// Sent with whatever token Login stored, so this is expected to run after a successful
 			// Login.
 			var response = await this.networkService.SendRequest<NetworkProtocol.GetContentResponse>(request, this.gameToken);
-			if (!response.Item1)
+			if (!response.isSucess)
 			{
-				return (false, response.Item2);
+				return (false, response.error);
 			}
 
-			this.gameContent = this.contentParser.ParseContent<Content>(response.Item3.content);
+			this.gameContent = this.contentParser.ParseContent<Content>(response.response.content);
 			return (true, null);
 		}
 
@@ -95,15 +94,15 @@ namespace ElsaZo
 		{
 			var response = await this.networkService.SendRequest<NetworkProtocol.GameCommonResponse<T, Diff>>(request, this.gameToken);
 
-			if(!response.Item1)
+			if(!response.isSucess)
 			{
-				return (false, response.Item2, default(T));
+				return (false, response.error, default(T));
 			}
 
 			// The diff is applied before the result is returned, so callers see the user state
 			// already updated.
-			this.patchFactory(response.Item3.diff, this.userProxy);
-			return (true, null, response.Item3.result);
+			this.patchFactory(response.response.diff, this.userProxy);
+			return (true, null, response.response.result);
 		}
 
 		public void Dispose()

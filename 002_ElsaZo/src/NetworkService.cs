@@ -12,19 +12,19 @@ namespace ElsaZo
     /// </summary>
     public class NetworkService
     {
-        private readonly NetworkClient NetworkClient;
+        private readonly NetworkClient networkClient;
 
-        public NetworkService(NetworkClient client) => NetworkClient = client;
+        public NetworkService(NetworkClient client) => networkClient = client;
 
         public async Task<(bool isSucess, string error, T response)> SendRequest<T>(RequestBase request, string token) where T : class
         {
             var jsonData = JsonConvert.SerializeObject(request);
-            var responseReceived = await NetworkClient.SendPostJson<ResponseBase<T>>(request.GetApi(), GetReqHeaders(token), jsonData);
+            var responseReceived = await networkClient.SendPostJson<ResponseBase<T>>(request.GetApi(), GetReqHeaders(token), jsonData);
             // Success needs both an empty transport error and the response flag; either failing
             // yields a merged error message.
-            var (isSucess, responseError) = GetResult(responseReceived.Item1, responseReceived.Item2);
+            var (isSucess, responseError) = GetResult(responseReceived.Error, responseReceived.Data);
             // Data can be null when no response body arrived, even if the tuple reports failure.
-            return (isSucess, responseError, responseReceived.Item2?.data);
+            return (isSucess, responseError, responseReceived.Data?.data);
         }
         private Dictionary<string, string> GetReqHeaders(string token)
         {
